@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
+using ServiceStack;
 using ServiceStack.Text;
 
 using EMSDataLogger.Functions;
@@ -14,7 +15,7 @@ namespace EMSDataLogger.Model
     {
         public static DateTime DateForGroup(this DateTime date, int groupNumber, int intervalInMinutes)
         {
-            return new DateTime(date.Year, date.Month, date.Day, date.Hour, (groupNumber + 1) * intervalInMinutes, 0);
+            return new DateTime(date.Year, date.Month, date.Day, date.Hour, 0, 0).AddMinutes((groupNumber + 1) * intervalInMinutes);
         }
 
         public static IEnumerable<int> AvailablePhases(this IEnumerable<ISampleBase> samples)
