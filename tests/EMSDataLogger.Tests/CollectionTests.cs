@@ -60,11 +60,14 @@ namespace EMSDataLogger.Tests
             {
                 Sample("10:00:00", 3, 100, pv: 10, batt: 1, soc: 30, vbat: 51),
                 Sample("10:00:00", 2, 200, pv: 20, batt: 2, soc: 20, vbat: 50),
+                Sample("10:15:00", 3, 100, soc: 30, vbat: 51),
             };
-            var byDate = samples.GroupByDate().Single();
+            var byDate = samples.GroupByDate().First();
             Assert.Equal(("2026-05-01 10:00:00", 123), (byDate.Date, byDate.Phase));
             Assert.Equal((300, 30, 3), (byDate.W, byDate.PacPV, byDate.PacBatt));
             Assert.Equal((20, 50), (byDate.SOC, byDate.VBat));
+            var withoutLowestPhase = samples.GroupByDate().Last();
+            Assert.Equal((100, 0, 0), (withoutLowestPhase.W, withoutLowestPhase.SOC, withoutLowestPhase.VBat));
         }
 
         [Fact]

@@ -43,6 +43,10 @@ namespace EMSDataLogger.Tests
             var rev = (AVGSample)JsonSerializer.DeserializeFromString("{\"PacCharge\":0,\"PacDischarge\":400}",
                 AVGSampleFactory.Instance.AVGSampleType("1.3.5"));
             Assert.Equal(400, rev.PacBatt);
+
+            var valdanor = (AVGSampleValdanor)JsonSerializer.DeserializeFromString("{\"EDFRELAY_DayEnergy\":1.5,\"EDFRELAY_SoldEnergy\":0.5}",
+                AVGSampleFactory.Instance.AVGSampleType("0.0.7"));
+            Assert.Equal((1.5f, 0.5f), (valdanor.EDFRELAY_DayEnergy, valdanor.EDFRELAY_SoldEnergy));
         }
 
         [Theory]

@@ -78,8 +78,8 @@ namespace EMSDataLogger.Model
                        W = gs.Sum(s => s.W),
                        PacPV = gs.Sum(s => s.PacPV),
                        PacBatt = gs.Sum(s => s.PacBatt),
-                       VBat = gs.First(s => s.Phase == phase).VBat,
-                       SOC = gs.First(s => s.Phase == phase).SOC
+                       VBat = gs.Any(x => x.Phase == phase) ? gs.First(s => s.Phase == phase).VBat : (UInt16)0,
+                       SOC = gs.Any(x => x.Phase == phase) ? gs.First(s => s.Phase == phase).SOC : (UInt16)0
                    };
         }
 

@@ -7,7 +7,9 @@ namespace EMSDataLogger.Model
     [Alias("AVGSample")]
     public class AVGSampleValdanor : AVGSample
     {
+        [System.Runtime.Serialization.DataMemberAttribute(Name = "EDFRELAY_DayEnergy")]
         public float EDFRELAY_DayEnergy { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute(Name = "EDFRELAY_SoldEnergy")]
         public float EDFRELAY_SoldEnergy { get; set; }
     }
 }
