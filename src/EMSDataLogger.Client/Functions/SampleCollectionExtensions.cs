@@ -7,7 +7,6 @@ using ServiceStack;
 using ServiceStack.Text;
 
 using EMSDataLogger.Functions;
-using BoardSample = EMSDataLogger.Functions.BoardSample;
 
 namespace EMSDataLogger.Model
 {
@@ -20,7 +19,7 @@ namespace EMSDataLogger.Model
 
         public static IEnumerable<int> AvailablePhases(this IEnumerable<ISampleBase> samples)
         {
-            return samples.Select(d => d.Phase).Cast<int>().Distinct();
+            return samples.Select(d => d.Phase).Distinct();
         }
 
         public static int MaxVBat(this IEnumerable<ISampleBase> samples)
@@ -148,7 +147,7 @@ namespace EMSDataLogger.Model
             if (samples == null || samples.Count() == 0)
                 return null;
 
-            SampleBase sb = new SampleBase
+            return new SampleBase
             {
                 Consumption = samples.Sum(s => s.Consumption),
                 FromGridToConsumption = samples.Sum(s => s.FromGridToConsumption),
@@ -161,8 +160,6 @@ namespace EMSDataLogger.Model
                 FromPVToConsumption = samples.Sum(s => s.FromPVToConsumption),
                 FromGridToStorage = samples.Sum(s => s.FromGridToStorage)
             };
-
-            return sb;
         }
 
         public static SampleBase CalculateTotal(this IEnumerable<SampleBase> samples, int phase)
@@ -215,7 +212,7 @@ namespace EMSDataLogger.Model
                 string dateID = SampleBase.DateTimeFormat.FormatWith(firstDate.Year, firstDate.Month, firstDate.Day);
                 AVGSample lastSample = samples.First(s => s.DateTime == samples.MaxDateTime(phase) && s.Phase == phase);
 
-                IEnumerable<AVGSample> phaseSamples = samples.GetPhaseData(phase).Cast<AVGSample>();
+                IEnumerable<AVGSample> phaseSamples = samples.GetPhaseData(phase);
                 DateTime lastDate = phaseSamples.First().DateTime;
                 SampleBase sample = new SampleBase
                 {

@@ -6,7 +6,7 @@ namespace EMSDataLogger.Model
         {
             var ret = 0f;
             if (sample.TotalConsumption > 0)
-                ret = (float)(100 * (sample.TotalConsumption - sample.TotalGridConsumption) / sample.TotalConsumption);
+                ret = 100 * (sample.TotalConsumption - sample.TotalGridConsumption) / sample.TotalConsumption;
             else
                 ret = 100;
             if (ret > 100)
